@@ -1,0 +1,7 @@
+namespace NNCLcl
+{
+    //type of Program's services field, which nothing uses yet
+    class NNCLService
+    {
+    }
+}
